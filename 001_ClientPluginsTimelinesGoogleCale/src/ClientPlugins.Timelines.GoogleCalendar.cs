@@ -99,7 +99,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 {
                     Id = calendar.Id,
                     Title = calendar.Summary,
-                    Color = CalendarColors[calendar.ColorId].Foreground,
+                    Color = Convert.ToInt32(CalendarColors[calendar.ColorId].Foreground.TrimStart('#'), 16),
                     CalendarEvents = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray()
                 };
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ManicTime.Client;
 using Oblatix.ManicTime.Client.Plugins;
 using Oblatix.ManicTime.Plugins;
 using Oblatix.ManicTime.Plugins.Activities;
@@ -33,8 +34,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 () => _timelineEntityFactory.Create<Group>(t),
                 () => _timelineEntityFactory.Create<Activity>(t),
                 ((GoogleCalendarTimeline) t).CalendarsToShow,
-                startDate.FromCalendarDate(),
-                (endDate + 1).FromCalendarDate()
+                DayStartShiftHelper.AsStartDateTime(startDate),
+                DayStartShiftHelper.AsStartDateTime(endDate + 1)
             ));
         }
     }

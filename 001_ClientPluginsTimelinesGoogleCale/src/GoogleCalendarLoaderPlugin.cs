@@ -37,7 +37,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             IServiceRegistry serviceRegistry)
         {
             // Register services
-            var googleCalendarService = new GoogleCalendarService(pluginContext);
+            var googleCalendarService = new GoogleCalendarService(pluginContext.DataFolder);
             serviceRegistry.RegisterInstance(googleCalendarService);
             serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
 
@@ -45,8 +45,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // loader registered below.
             var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
             // Multiple calendar timelines may be added, so one type can back several timelines.
-            var timelineType = new TimelineType(pluginContext.GetPluginSpec(), SourceTypeName, () => translator.GetString(GoogleCalendarLoaderPluginName))
-                .WithAllowMultiple(true);
+            var timelineType = new TimelineType(pluginContext.Spec, SourceTypeName, () => translator.GetString(GoogleCalendarLoaderPluginName))
+                .WithAllowMultipleInstances(true);
             timelineTypeRegistry.RegisterTimelineType(timelineType);
 
             // Factory creates a fresh timeline per call; the display name is computed from the
@@ -55,15 +55,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 timelineType, 
                 SourceTypeName, "white.png",
                 timeline => Translations.GoogleCalendar_FormattedTimelineName(
-                    timeline.Text)));
+                    timeline.DisplayName)));
 
             timelineTypeRegistry.RegisterTimelineEntityFactory(SourceTypeName, () => new GenericSingleGroupActivity());
 
             // Loader that loads the same loader as we have for the day view
-            sourceTypeRegistry.RegisterSourceTypeLoader(SourceTypeName, dayViewLoader);
+            sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, dayViewLoader);
 
             // Wizard that is opened when the user adds a new Google Calendar
-            sourceTypeRegistry.RegisterWizardFactory(SourceTypeName,
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(SourceTypeName,
                 serviceLocator.GetInstance<ClientPlugins.Timelines.GoogleCalendar.Wizard.AddGoogleCalendarTimelineViewModel>);
 
             // The display name and description are passed as lambdas so they are translated when
@@ -72,14 +72,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 SourceTypeName,
                 () => translator.GetString(GoogleCalendarLoaderPluginName),
                 5)
-                .WithHelp(WebTopics.HelpAddGoogleTimeline)
-                .WithImage("GoogleCalendar.png")
-                .WithDescription(() => translator.GetString("ManicTime.Plugin.GoogleCalendar.Description"));
+                .WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
+                .WithIcon32Path("GoogleCalendar.png")
+                .WithGetDescription(() => translator.GetString("ManicTime.Plugin.GoogleCalendar.Description"));
             sourceTypeRegistry.RegisterSourceType(googleCalendarSourceType);
 
             // The activity fetcher is registered under the same source type key as the loader and
             // wizard.
-            sourceTypeRegistry.RegisterInstance(SourceTypeName, objectBuilder.Build<GoogleCalendarActivityFetcher>());       
+            sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, objectBuilder.Build<GoogleCalendarActivityFetcher>());       
         }
     }
 }

@@ -6,7 +6,7 @@ using Oblatix.ManicTime.Plugins;
 using Oblatix.ManicTime.Plugins.Activities;
 using Oblatix.ManicTime.Plugins.Folders;
 using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Helpers;
+using Oblatix.ManicTime.Client.BackgroundTasks;
 
 namespace ClientPlugins.Timelines.OutlookDotComCalendar
 {
@@ -25,7 +25,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
         /// </summary>
         public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime, DateTime toLocalTime, Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
         {
-            ThreadHelper.QueueUserWorkItem(() =>
+            ThreadPoolWrapper.QueueUserWorkItem(() =>
             {
                 try
                 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using Oblatix.ManicTime.Client.Views.TimelineEditor;
 using Oblatix.ManicTime.Common;
 using Oblatix.ManicTime.Plugins;
 using Oblatix.ManicTime.Plugins.Timelines;
@@ -8,10 +7,8 @@ using Oblatix.ManicTime.Common.Plugins.Timelines.Generic.GenericSingleGroup;
 using Oblatix.ManicTime.Shared.Ioc;
 using Oblatix.ManicTime.Shared.Plugins;
 using Oblatix.ManicTime.Shared.Plugins.ActivityTimelines;
-using Oblatix.ManicTime.Shared.Plugins.ActivityTimelines.Wizard;
 using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Oblatix.ManicTime.Client.ActivityTimelines;
-using Oblatix.ManicTime.Shared.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.OutlookDotComCalendar
 {
@@ -35,11 +32,11 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
 
                 // Multiple instances are allowed, so a user can add several timelines of this
                 // type.
-                var timelineType = new TimelineType(pluginContext.Spec, "ManicTime/OutlookDotComCalendar", () => _translator.GetTranslation(TranslationKeyOutlookDotComCalendar))
+                var timelineType = new TimelineType(pluginContext.Spec, "ManicTime/OutlookDotComCalendar", () => _translator.GetString(TranslationKeyOutlookDotComCalendar))
                     .WithAllowMultipleInstances(true)
                     ;
 
-                timelineTypeRegistry.RegisterTimeline(timelineType);
+                timelineTypeRegistry.RegisterTimelineType(timelineType);
                 // Source type and timeline type share one name, so the registrations below and the
                 // timeline factory resolve to the same key.
                 timelineTypeRegistry.RegisterTimelineFactory(
@@ -63,10 +60,10 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
 
                 // The source produces activities only; the action value tells the synchronizer
                 // what this source may do.
-                sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => _translator.GetTranslation(TranslationKeyOutlookDotComCalendar), (int)SynchronizerAction.CreateActivity)
+                sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => _translator.GetString(TranslationKeyOutlookDotComCalendar), (int)SynchronizerAction.CreateActivity)
                     .WithHelpTopic(WebTopics.HelpAddOutlookDotComTimeline)
                     .WithIcon32Path(@"pack://application:,,,/ClientPlugins.Timelines.OutlookDotComCalendar;component/Images/OutlookDotCom.png")
-                    .WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.OutlookDotComCalendar.Description")));
+                    .WithGetDescription(() => translator.GetString("ManicTime.Plugin.OutlookDotComCalendar.Description")));
 
                 // The activity fetcher serves queries over day ranges, while the day view loader
                 // above serves single views.

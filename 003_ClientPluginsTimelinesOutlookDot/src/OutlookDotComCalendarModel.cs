@@ -56,13 +56,13 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
             {
                 // A missing list is replaced by an empty one through the setter, so callers never
                 // see null and the empty list is saved.
-                return TextDataSerializer.Data.OutlookDotComCalendars ?? (OutlookDotComCalendars = new List<OutlookDotComCalendar>());
+                return TextDataSerializer.Get().OutlookDotComCalendars ?? (OutlookDotComCalendars = new List<OutlookDotComCalendar>());
             }
             set
             {
                 // The new value is applied only when it differs by reference from the current
                 // list.
-                TextDataSerializer.SetValue(() => TextDataSerializer.Data.OutlookDotComCalendars == value, () => TextDataSerializer.Data.OutlookDotComCalendars = value);
+                TextDataSerializer.Set(() => TextDataSerializer.Get().OutlookDotComCalendars == value, () => TextDataSerializer.Get().OutlookDotComCalendars = value);
             }
         }
 

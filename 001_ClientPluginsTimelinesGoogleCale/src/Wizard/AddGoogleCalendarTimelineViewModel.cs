@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Repository;
 using Oblatix.ManicTime.Client.Views;
 using Oblatix.ManicTime.Common;
 using Oblatix.ManicTime.Common.Contracts;
@@ -35,7 +34,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
       this.googleCalendarService = googleCalendarService;
       this.DisplayName = ClientPluginsResources.Timeline_Google_Calendar;
       this.Title = ClientPluginsResources.Timeline_Google_Calendar;
-      this.HelpTopic(WebTopics.HelpAddGoogleTimeline);
+      this.HelpTopic = WebTopics.HelpAddGoogleTimeline;
       this.AuthorizeCommand = new DelegateCommand(this.AuthorizeCommandExecute);
     } // AddGoogleCalendarTimelineViewModel(..)
           
@@ -125,7 +124,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
       get {
         // In edit mode there is no fresh credential, so an existing timeline counts as connected
         // unless an error was recorded.
-        if (this.State.Timeline != null || this.userCredential != null) {
+        if (this.State.EditedTimeline != null || this.userCredential != null) {
           return this.Error == null;
         }
 
@@ -135,10 +134,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
 
     public override async void OnViewLoaded(bool isReloaded) {
       base.OnViewLoaded(isReloaded);
-      var editedTimeline = this.State.Timeline;
+      var editedTimeline = this.State.EditedTimeline;
       var isEdit = editedTimeline != null;
       if (isEdit) {
-        this.Title = string.IsNullOrEmpty(this.State.Timeline.TimelineName) ? ClientPluginsResources.Timeline_Google_Calendar : this.State.Timeline.TimelineName;
+        this.Title = string.IsNullOrEmpty(this.State.EditedTimeline.DisplayName) ? ClientPluginsResources.Timeline_Google_Calendar : this.State.EditedTimeline.DisplayName;
         await this.TryConnectToGoogleAsync();
       }
 
@@ -194,7 +193,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
     /// </summary>
     private async Task TryConnectToGoogleAsync() {
       // if the editor was open with an already existing Google timeline, we select the timeline's calendars with a checkmark:
-      var editedGoogleTimeline = (GoogleCalendarTimeline)this.State.Timeline;
+      var editedGoogleTimeline = (GoogleCalendarTimeline)this.State.EditedTimeline;
       if (editedGoogleTimeline == null) {
         this.CalendarList = await this.googleCalendarService.GetCalendarList(this.clientId);
       } else { 
@@ -221,22 +220,22 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
       this.ConnectionStatusVisible = false;
       GoogleCalendarTimeline timeline;
 
-      if (this.State.Timeline == null) {
+      if (this.State.EditedTimeline == null) {
         // Without credentials there is no account behind the new timeline, so the page refuses to
         // finish.
         if (this.userCredential != null) {
-          timeline = (GoogleCalendarTimeline) this.timelineFactory.CreateTimeline("googleCalendar", typeof(GoogleTimelineSource).Name);
-          timeline.TimelineType = "googleCalendar";
+          timeline = (GoogleCalendarTimeline) this.timelineFactory.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, "ManicTime/Generic/Group");
+          timeline.SourceTypeName = GoogleCalendarLoaderPlugin.SourceTypeName;
           timeline.TimelineKey = this.clientId;
-          timeline.ConnectionString = "";
+          timeline.SourceAddress = "";
         } else {
           return false;
         }
       } else {
-        timeline = (GoogleCalendarTimeline) this.State.Timeline;
+        timeline = (GoogleCalendarTimeline) this.State.EditedTimeline;
       }
 
-      timeline.TimelineName = !string.IsNullOrEmpty(this.Title) ? this.Title : ClientPluginsResources.Timeline_Google_Calendar;
+      timeline.DisplayName = !string.IsNullOrEmpty(this.Title) ? this.Title : ClientPluginsResources.Timeline_Google_Calendar;
       // Every saved timeline gets a fixed ten-minute refresh, overwriting any interval an edited
       // timeline had.
       timeline.UpdateInterval = TimeSpan.FromMinutes(10d);
@@ -254,7 +253,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
 
       // New timelines go to AddedTimelines and edited ones to UpdatedTimelines, so the same object
       // is never in both lists.
-      if (this.State.Timeline == null) {
+      if (this.State.EditedTimeline == null) {
         this.State.AddedTimelines.Add(timeline);
       } else {
         this.State.UpdatedTimelines.Add(timeline);

@@ -5,7 +5,8 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
     public partial class AddOutlookDotComCalendarSourceTimelineView : ViewControl
     {
         /// <summary>
-        /// The view has no content of its own; it serves as the host for the add-timeline wizard.
+        /// The add-timeline wizard's page: the calendars' links, one a line, the title and the
+        /// update interval in seconds.
         /// </summary>
         public AddOutlookDotComCalendarSourceTimelineView()
         {

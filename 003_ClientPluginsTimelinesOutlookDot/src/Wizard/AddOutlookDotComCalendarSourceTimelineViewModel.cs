@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
             {
                 if (_url == value) return;
                 _url = value;
-                OnPropertyChanged("Url");
+                PropertyChanged("Url");
                 OnUpdateNavigation();
                 OnUrlChanged();
             }
@@ -42,7 +42,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
             {
                 if (_title == value) return;
                 _title = value;
-                OnPropertyChanged("Title");
+                PropertyChanged("Title");
             }
         }
 
@@ -55,7 +55,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
             {
                 if (_updateInterval == value) return;
                 _updateInterval = value;
-                OnPropertyChanged("UpdateInterval");
+                PropertyChanged("UpdateInterval");
             }
         }
 
@@ -68,7 +68,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
             {
                 if (_connectionStatusVisible == value) return;
                 _connectionStatusVisible = value;
-                OnPropertyChanged("ConnectionStatusVisible");
+                PropertyChanged("ConnectionStatusVisible");
             }
         }
 
@@ -81,7 +81,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
             {
                 if (_error == value) return;
                 _error = value;
-                OnPropertyChanged("Error");
+                PropertyChanged("Error");
             }
         }
 
@@ -122,8 +122,8 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
         public AddOutlookDotComCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory)
         {
             _timelineFactory = timelineFactory;
-            Name = Oblatix.ManicTime.Common.Localization.Translation.Current["ManicTime.Plugin.OutlookDotComCalendar.Name"];
-            Title = Oblatix.ManicTime.Common.Localization.Translation.Current["ManicTime.Plugin.OutlookDotComCalendar.Name"];
+            DisplayName = Oblatix.ManicTime.Common.Localization.Translation.Current.GetString("ManicTime.Plugin.OutlookDotComCalendar.Name");
+            Title = Oblatix.ManicTime.Common.Localization.Translation.Current.GetString("ManicTime.Plugin.OutlookDotComCalendar.Name");
             UpdateInterval = "60";
             HelpTopic = WebTopics.HelpAddOutlookDotComTimeline;
         }
@@ -137,7 +137,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
                 // Each stored calendar URL is put on its own line, matching the newline split in
                 // CreateOrUpdateTimeline, so reloading and saving keeps the same list.
                 Url = ((OutlookDotComCalendarTimeline)State.EditedTimeline).OutlookDotComCalendars.Aggregate("", (s, g) => s + g.URL + Environment.NewLine);
-                Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Oblatix.ManicTime.Common.Localization.Translation.Current["ManicTime.Plugin.OutlookDotComCalendar.Name"] : State.EditedTimeline.DisplayName;
+                Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Oblatix.ManicTime.Common.Localization.Translation.Current.GetString("ManicTime.Plugin.OutlookDotComCalendar.Name") : State.EditedTimeline.DisplayName;
                 // The interval is shown in seconds because saving reads the field back with
                 // TimeSpan.FromSeconds; for example, 3600 stays one hour.
                 UpdateInterval = State.EditedTimeline.UpdateInterval.TotalSeconds.ToString();
@@ -159,7 +159,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
                     OutlookDotComCalendarTimeline timeline;
                     if (State.EditedTimeline == null)
                     {
-                        timeline = (OutlookDotComCalendarTimeline)_timelineFactory.Create("ManicTime/OutlookDotComCalendar", "ManicTime/Generic/Group");
+                        timeline = (OutlookDotComCalendarTimeline)_timelineFactory.CreateTimeline("ManicTime/OutlookDotComCalendar", "ManicTime/Generic/Group");
                         timeline.SourceTypeName = "ManicTime/OutlookDotComCalendar";
                     }
                     else
@@ -171,7 +171,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
                     // stored in Error and the save fails.
                     var calendars = validatedUrls.Select(url => new { url, name = OutlookDotComCalendarImporter.GetCalendarName(url) }).Select(c => new OutlookDotComCalendar { URL = c.url, Name = c.name, Color = GetGroupColor(c.url) }).ToList();
                     timeline.OutlookDotComCalendars = calendars;
-                    timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Oblatix.ManicTime.Common.Localization.Translation.Current["ManicTime.Plugin.OutlookDotComCalendar.Name"];
+                    timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Oblatix.ManicTime.Common.Localization.Translation.Current.GetString("ManicTime.Plugin.OutlookDotComCalendar.Name");
                     // This 1800-second default only applies when the field is empty, which
                     // CanMoveToNextPage has already ruled out by setting 60.
                     timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 1800 : int.Parse(UpdateInterval));
@@ -179,11 +179,11 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
 
                     if (State.EditedTimeline == null)
                     {
-                        State.AddTimeline(timeline);
+                        State.AddedTimelines.Add(timeline);
                     }
                     else
                     {
-                        State.UpdateTimeline(timeline);
+                        State.UpdatedTimelines.Add(timeline);
                     }
 
                     return true;
