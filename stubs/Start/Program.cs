@@ -121,10 +121,9 @@ namespace Start
 
         /// <summary>
         /// Loads the tag timeline from lines "tag NAME", "list NAME TAG..." and "activity NAME
-        /// TAG-OR-LIST", deletes the named activities, and runs the dispatcher until the tag
-        /// cleanup has run and been quiet for a second.
+        /// TAG-OR-LIST".
         /// </summary>
-        public void CleanTags(string[] lines, string[] deletedActivities)
+        public void LoadTags(IEnumerable<string> lines)
         {
             var timeline = new Timeline(null, TagTimelineTypeName, null, null) { TimelineId = 1 };
             TagStore.Timelines.Add(timeline);
@@ -141,8 +140,11 @@ namespace Start
                 else if (words[0] == "activity")
                     TagStore.Activities.Add(new Activity { Timeline = timeline, DisplayName = words[1], GroupList = TagStore.GroupLists.FirstOrDefault(l => l.DisplayName == words[2]), Group = TagStore.Groups.FirstOrDefault(g => g.DisplayName == words[2]) });
             }
-            TagStore.CommitActivities(new Activity[0], new Activity[0], TagStore.Activities.Where(a => deletedActivities.Contains(a.DisplayName)).ToArray(), new Activity[0]);
-            RunDispatcher(() => TagStore.CleanupChecks > 0, TimeSpan.FromSeconds(1));
+        }
+
+        public void DeleteActivities(string[] names)
+        {
+            TagStore.CommitActivities(new Activity[0], new Activity[0], TagStore.Activities.Where(a => names.Contains(a.DisplayName)).ToArray(), new Activity[0]);
         }
 
         /// <summary>
@@ -204,7 +206,10 @@ namespace Start
                 }
                 else if (args.Length > 1 && args[0] == "tags")
                 {
-                    host.CleanTags(File.ReadAllLines(args[1]), args.Skip(2).ToArray());
+                    host.LoadTags(File.ReadAllLines(args[1]));
+                    host.DeleteActivities(args.Skip(2).ToArray());
+                    // The cleanup runs three seconds after the change; a second more shows it quiet.
+                    Host.RunDispatcher(() => host.TagStore.CleanupChecks > 0, TimeSpan.FromSeconds(1));
                     Console.WriteLine("tags left: " + string.Join(", ", host.TagStore.Groups.Select(g => g.DisplayName)));
                     Console.WriteLine("tag lists left: " + string.Join(", ", host.TagStore.GroupLists.Select(l => l.DisplayName)));
                 }
