@@ -222,7 +222,7 @@ namespace Start
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine(e.GetBaseException());
+                Console.Error.WriteLine(e.GetBaseException().Message);
                 return 1;
             }
         }
