@@ -92,7 +92,7 @@ namespace Tests
         [Fact]
         public void FailingTimelineIsReportedAndTheNextStillLoads()
         {
-            var reports = TestHost.LoadEach(_host, new[] { Timeline("broken"), Timeline("home") }, Day, Day.AddDays(1));
+            var reports = _host.LoadEach(new[] { Timeline("broken"), Timeline("home") }, Day, Day.AddDays(1));
 
             Assert.Null(reports[0].Item2);
             Assert.NotNull(reports[0].Item3);

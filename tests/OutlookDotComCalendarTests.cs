@@ -55,7 +55,7 @@ namespace Tests
         {
             using (var server = new LoopbackServer(Feeds))
             {
-                var reports = TestHost.LoadEach(_host, new[] { Timeline(server.Url + "missing.ics"), Timeline(server.Url + "home.ics") }, Day, Day.AddDays(1));
+                var reports = _host.LoadEach(new[] { Timeline(server.Url + "missing.ics"), Timeline(server.Url + "home.ics") }, Day, Day.AddDays(1));
 
                 Assert.Null(reports[0].Item2);
                 Assert.NotNull(reports[0].Item3);

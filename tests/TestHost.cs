@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Client.Views.DayView;
-using Oblatix.ManicTime.Plugins.Timelines;
 using Start;
 using Xunit;
 
@@ -28,24 +24,6 @@ namespace Tests
             var host = new Host();
             host.LoadPlugins(TextWriter.Null);
             return host;
-        }
-
-        /// <summary>
-        /// Runs the day-view loader registered for the timelines' type on all of them at once, and
-        /// answers each report it makes: the timeline, its result and its exception.
-        /// </summary>
-        public static List<Tuple<Timeline, DayViewLoadResult, Exception>> LoadEach(Host host, Timeline[] timelines, DateTime from, DateTime to)
-        {
-            var reports = new List<Tuple<Timeline, DayViewLoadResult, Exception>>();
-            var done = new CountdownEvent(timelines.Length);
-            host.SourceTypes.DayViewLoaders[timelines[0].TypeName].BeginLoad(timelines.ToDictionary(t => t, t => (object)null), from, to, (results, e) =>
-            {
-                lock (reports)
-                    reports.AddRange(results.Select(r => Tuple.Create(r.Key, r.Value, e)));
-                done.Signal();
-            });
-            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
-            return reports;
         }
     }
 

@@ -37,7 +37,6 @@ namespace Start
         public TimelineTypeRegistry TimelineTypes { get; } = new TimelineTypeRegistry();
         public SourceTypeRegistry SourceTypes { get; } = new SourceTypeRegistry();
         public LocalTimelineStore TagStore { get; }
-        public TagCleaner TagCleaner { get; }
 
         public Host()
         {
@@ -55,7 +54,7 @@ namespace Start
             Services.RegisterInstance<ITimelineRepository>(TagStore);
             Services.RegisterInstance<IGroupRepository>(TagStore);
             Services.RegisterInstance<IGroupListRepository>(TagStore);
-            TagCleaner = Services.Build<TagCleaner>();
+            Services.Build<TagCleaner>();
         }
 
         /// <summary>
@@ -90,23 +89,29 @@ namespace Start
         }
 
         /// <summary>
-        /// Runs the day-view loader registered for the timeline's type and waits for its report.
+        /// Runs the day-view loader registered for the timelines' type on all of them at once, and
+        /// answers each report it makes: the timeline, its result and its exception.
         /// </summary>
+        public List<Tuple<Timeline, DayViewLoadResult, Exception>> LoadEach(Timeline[] timelines, DateTime from, DateTime to)
+        {
+            var reports = new List<Tuple<Timeline, DayViewLoadResult, Exception>>();
+            var done = new CountdownEvent(timelines.Length);
+            SourceTypes.DayViewLoaders[timelines[0].TypeName].BeginLoad(timelines.ToDictionary(t => t, t => (object)null), from, to, (results, e) =>
+            {
+                lock (reports)
+                    reports.AddRange(results.Select(r => Tuple.Create(r.Key, r.Value, e)));
+                done.Signal();
+            });
+            done.Wait();
+            return reports;
+        }
+
         public Activity[] LoadDayView(Timeline timeline, DateTime from, DateTime to)
         {
-            var done = new ManualResetEvent(false);
-            DayViewLoadResult result = null;
-            Exception error = null;
-            SourceTypes.DayViewLoaders[timeline.TypeName].BeginLoad(new Dictionary<Timeline, object> { { timeline, null } }, from, to, (results, e) =>
-            {
-                result = results[timeline];
-                error = e;
-                done.Set();
-            });
-            done.WaitOne();
-            if (error != null)
-                throw error;
-            return result.Activities;
+            var report = LoadEach(new[] { timeline }, from, to).Single();
+            if (report.Item3 != null)
+                throw report.Item3;
+            return report.Item2.Activities;
         }
 
         public Activity[] Search(Timeline timeline, DateTime first, DateTime last)
