@@ -1,10 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Util.Store;
+using Oblatix.ManicTime.Client.Views;
 using Start;
 using Xunit;
 
@@ -98,6 +101,20 @@ namespace Tests
             Assert.NotNull(reports[0].Item3);
             Assert.Equal("Dentist", reports[1].Item2.Activities.Single().DisplayName);
             Assert.Null(reports[1].Item3);
+        }
+
+        [Fact]
+        public void WizardPageOpenedOnATimelineShowsAnUnreachableAccountsError()
+        {
+            Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_ACCOUNT", Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json"));
+            var page = (AddGoogleCalendarTimelineViewModel)_host.SourceTypes.AddTimelineViewModelFactories[Type]();
+            page.State = new TimelineEditorWizardState { EditedTimeline = Timeline("work") };
+
+            page.OnViewLoaded(false);
+
+            Assert.True(SpinWait.SpinUntil(() => page.ConnectionStatusVisible, 10000));
+            Assert.IsType<FileNotFoundException>(page.Error);
+            Assert.False(page.ConnectionSuccessful);
         }
 
         [Fact]

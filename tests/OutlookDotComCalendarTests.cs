@@ -19,6 +19,7 @@ namespace Tests
         private static readonly Dictionary<string, string> Feeds = new Dictionary<string, string>
         {
             ["/work.ics"] = "BEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\nSUMMARY:Sync\r\nLOCATION:Room 2\r\nCATEGORIES:A,B\r\nDTSTART:20261214T090000\r\nDTEND:20261214T093000\r\nEND:VEVENT\r\n"
+                + "BEGIN:VTODO\r\nSUMMARY:Report\r\nDTSTART:20261214T120000\r\nEND:VTODO\r\n"
                 + "BEGIN:VEVENT\r\nSUMMARY:Late\r\nDTSTART:20261214T230000\r\nDTEND:20261215T010000\r\nEND:VEVENT\r\n"
                 + "BEGIN:VEVENT\r\nSUMMARY:Next\r\nDTSTART:20261215T100000\r\nDTEND:20261215T110000\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n",
             ["/home.ics"] = "BEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\nSUMMARY:Birthday\r\nDTSTART;VALUE=DATE:20261214\r\nDTEND;VALUE=DATE:20261215\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n",

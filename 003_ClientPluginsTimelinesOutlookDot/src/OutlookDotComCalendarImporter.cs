@@ -43,6 +43,11 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
             foreach (var occurrence in occurrences)
             {
                 var ev = occurrence.Source as Event;
+                // Occurrences of to-dos and journal entries are not events and are skipped.
+                if (ev == null)
+                {
+                    continue;
+                }
                 var activity = createActivity();
                 // SourceId is only the position within this fetch, so it is unique per feed and
                 // call but not stable if the feed changes.

@@ -1,6 +1,6 @@
 // Stand-in for the DDay.iCal library, which is not served here: it reads an iCalendar feed's
-// VEVENTs (SUMMARY, LOCATION, CATEGORIES, DTSTART, DTEND) and answers each event that overlaps a
-// range once. Recurrence rules are not expanded.
+// VEVENTs and VTODOs (SUMMARY, LOCATION, CATEGORIES, DTSTART, DTEND) and answers each one that
+// overlaps a range once. Recurrence rules are not expanded.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,7 +18,7 @@ namespace DDay.iCal
 
     public class iCalendar : IGetOccurrences
     {
-        public IList<Event> Events { get; } = new List<Event>();
+        public IList<RecurringComponent> Components { get; } = new List<RecurringComponent>();
 
         /// <summary>
         /// Downloads the feed over http or https and parses it.
@@ -33,7 +33,7 @@ namespace DDay.iCal
         {
             var calendar = new iCalendar();
             var components = new Stack<string>();
-            Event ev = null;
+            RecurringComponent ev = null;
             foreach (var line in Regex.Replace(text, @"\r?\n[ \t]", "").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 // The name and its parameters end at the first colon outside quotes.
@@ -46,16 +46,16 @@ namespace DDay.iCal
                 if (name == "BEGIN")
                 {
                     components.Push(value);
-                    if (value == "VEVENT")
-                        ev = new Event();
+                    if (value == "VEVENT" || value == "VTODO")
+                        ev = value == "VEVENT" ? new Event() : (RecurringComponent)new Todo();
                 }
-                else if (name == "END" && components.Count > 0 && components.Pop() == "VEVENT")
+                else if (name == "END" && components.Count > 0 && components.Pop() == (ev is Event ? "VEVENT" : "VTODO"))
                 {
                     if (ev.End == default(DateTime))
                         ev.End = ev.IsAllDay ? ev.Start.AddDays(1) : ev.Start;
-                    calendar.Events.Add(ev);
+                    calendar.Components.Add(ev);
                 }
-                else if (components.Count == 0 || components.Peek() != "VEVENT")
+                else if (components.Count == 0 || components.Peek() != "VEVENT" && components.Peek() != "VTODO")
                     continue;
                 else if (name == "SUMMARY")
                     ev.Summary = Unescape(value);
@@ -76,7 +76,7 @@ namespace DDay.iCal
 
         public IList<Occurrence> GetOccurrences(DateTime startTime, DateTime endTime)
         {
-            return Events.Where(e => e.Start < endTime && e.End > startTime).Select(e => new Occurrence(e, new Period(e.Start, e.End))).ToList();
+            return Components.Where(e => e.Start < endTime && e.End > startTime).Select(e => new Occurrence(e, new Period(e.Start, e.End))).ToList();
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace DDay.iCal
         }
     }
 
-    public class Event
+    public class RecurringComponent
     {
         public string Summary { get; set; }
         public string Location { get; set; }
@@ -116,6 +116,14 @@ namespace DDay.iCal
         public bool IsAllDay { get; set; }
         internal DateTime Start { get; set; }
         internal DateTime End { get; set; }
+    }
+
+    public class Event : RecurringComponent
+    {
+    }
+
+    public class Todo : RecurringComponent
+    {
     }
 
     public class Occurrence

@@ -138,7 +138,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
       var isEdit = editedTimeline != null;
       if (isEdit) {
         this.Title = string.IsNullOrEmpty(this.State.EditedTimeline.DisplayName) ? ClientPluginsResources.Timeline_Google_Calendar : this.State.EditedTimeline.DisplayName;
-        await this.TryConnectToGoogleAsync();
+        try {
+          await this.TryConnectToGoogleAsync();
+        } catch (Exception ex) {
+          this.Error = ex;
+          this.ConnectionStatusVisible = true;
+        }
       }
 
       // Authorizing is only offered for a new timeline; an edited one reuses the account stored
@@ -240,9 +245,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
       // timeline had.
       timeline.UpdateInterval = TimeSpan.FromMinutes(10d);
 
-      var checkedCalendarItems = this.CalendarList.Where(cal => cal.IsChecked).ToArray();
-      // At least one calendar must be checked; otherwise the error is shown and the wizard stays
-      // on this page.
+      var checkedCalendarItems = (this.CalendarList ?? new GoogleCalendarListItem[0]).Where(cal => cal.IsChecked).ToArray();
+      // At least one calendar must be checked, and none is when the list failed to load; otherwise
+      // the error is shown and the wizard stays on this page.
       if (!checkedCalendarItems.Any()) {
         this.Error = new Exception(ClientPluginsResources.Error_Google_Calendar_NoSelection);
         this.ConnectionStatusVisible = true;

@@ -206,9 +206,8 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
         {
             if (State.EditedTimeline != null)
             {
-                // SingleOrDefault throws when the same URL is stored twice; CreateOrUpdateTimeline
-                // then catches that and the save fails.
-                var calendar = ((OutlookDotComCalendarTimeline)State.EditedTimeline).OutlookDotComCalendars.SingleOrDefault(o => o.URL == url);
+                // A URL stored twice keeps the colour of its first entry.
+                var calendar = ((OutlookDotComCalendarTimeline)State.EditedTimeline).OutlookDotComCalendars.FirstOrDefault(o => o.URL == url);
                 if (calendar != null)
                 {
                     return calendar.Color;

@@ -83,6 +83,9 @@ namespace TagPlugins.LocalTagTimeline
         /// </summary>
         private async void CleanTagsAsync()
         {
+            // Set on the dispatcher before the worker starts, so every change from the tick on is
+            // marked pending.
+            _isCleaning = true;
             try
             {
                 await Task.Factory.StartNew(CleanTags);
@@ -133,10 +136,6 @@ namespace TagPlugins.LocalTagTimeline
 
         private void CleanTags()
         {
-            // Set on the worker thread, so a change arriving between the tick and this line is not
-            // marked pending.
-            _isCleaning = true;
-
             // Tag lists are removed before tags.
             var groupListToDelete = _groupListRepository.GetUnusedToDelete(TagTimeline.TimelineId);
             if (groupListToDelete.Any())
