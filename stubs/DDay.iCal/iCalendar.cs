@@ -46,16 +46,18 @@ namespace DDay.iCal
                 if (name == "BEGIN")
                 {
                     components.Push(value);
-                    if (value == "VEVENT" || value == "VTODO")
-                        ev = value == "VEVENT" ? new Event() : (RecurringComponent)new Todo();
+                    if (value == "VEVENT")
+                        ev = new Event();
+                    else if (value == "VTODO")
+                        ev = new Todo();
                 }
-                else if (name == "END" && components.Count > 0 && components.Pop() == (ev is Event ? "VEVENT" : "VTODO"))
+                else if (name == "END" && components.Count > 0 && IsComponent(components.Pop()))
                 {
                     if (ev.End == default(DateTime))
                         ev.End = ev.IsAllDay ? ev.Start.AddDays(1) : ev.Start;
                     calendar.Components.Add(ev);
                 }
-                else if (components.Count == 0 || components.Peek() != "VEVENT" && components.Peek() != "VTODO")
+                else if (components.Count == 0 || !IsComponent(components.Peek()))
                     continue;
                 else if (name == "SUMMARY")
                     ev.Summary = Unescape(value);
@@ -100,6 +102,11 @@ namespace DDay.iCal
             {
             }
             return DateTime.SpecifyKind(time, DateTimeKind.Local);
+        }
+
+        private static bool IsComponent(string name)
+        {
+            return name == "VEVENT" || name == "VTODO";
         }
 
         private static string Unescape(string value)
