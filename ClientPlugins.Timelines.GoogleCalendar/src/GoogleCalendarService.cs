@@ -42,8 +42,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var initializer = new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = ManicTime.Common.ApiService.Decode("VXAqlvSdkDFgeL7hMmQ5GkAw") };
             CalendarService service = new CalendarService(initializer);
 
-            var availableCalendars = await service.Colors.Get().ExecuteAsync();
-            CalendarColors = availableCalendars.Calendar;
+            var colors = await service.Colors.Get().ExecuteAsync();
+            CalendarColors = colors.Calendar;
         }
 
         public async Task<UserCredential> GetCredentialsAsync(string timelineKey, CancellationToken cancellationToken)
@@ -133,17 +133,17 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             var calendarList = await service.CalendarList.List().ExecuteAsync();
 
-            return calendarList.Items.Select(GoogleCalendarListItem).ToArray();
+            return calendarList.Items.Select(ToListItem).ToArray();
         }
 
-        private System.Windows.Media.Color convert(System.Drawing.Color c)
+        private System.Windows.Media.Color ToMediaColor(System.Drawing.Color c)
         {
             // Converts between the WinForms and WPF colour types, copying alpha and each channel
             // unchanged.
             return System.Windows.Media.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
 
-        private GoogleCalendarListItem GoogleCalendarListItem(CalendarListEntry item)
+        private GoogleCalendarListItem ToListItem(CalendarListEntry item)
         {
             return new GoogleCalendarListItem()
             {
@@ -151,7 +151,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 Summary = item.Summary,
                 Id = item.Id,
                 Description = item.Description,
-                BackgroundColor = convert(ColorTranslator.FromHtml(item.BackgroundColor))
+                BackgroundColor = ToMediaColor(ColorTranslator.FromHtml(item.BackgroundColor))
             };
         }
     }

@@ -84,7 +84,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
 
         public static string GetCalendarName(string url)
         {
-            var feed = new MemoryXmlSerializer<FeedDto>();
+            var serializer = new MemoryXmlSerializer<FeedDto>();
             // The title is read from the XML feed found by swapping ".ics" for ".xml" in the URL;
             // a URL without ".ics" is requested unchanged.
             var feedUrl = url.Replace(".ics", ".xml");
@@ -92,7 +92,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
             using (var s = new HttpStream(feedUrl))
             {
                 var xml = s.GetAllText();
-                dto = feed.Deserialize(xml);
+                dto = serializer.Deserialize(xml);
             }
             return dto.Title;
         }

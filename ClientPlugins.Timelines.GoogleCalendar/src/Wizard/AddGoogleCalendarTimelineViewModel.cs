@@ -17,7 +17,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
     /// A fresh id per page instance; for a new timeline it becomes the TimelineKey, so the
     /// credentials obtained under it stay tied to that timeline.
     /// </summary>
-    private readonly string clientId = Guid.NewGuid().ToString();
+    private readonly string newTimelineKey = Guid.NewGuid().ToString();
     private readonly ITimelineFactory timelineFactory;
     private readonly GoogleCalendarService googleCalendarService;
     private string title;
@@ -187,9 +187,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
     /// <param name="cancellationToken">Token that cancels the authorization.</param>
     /// <returns>Whether credentials were obtained.</returns>
     private async Task<bool> AuthorizeGoogleAsync(CancellationToken cancellationToken) {
-      // Credentials are requested under clientId, the same key GetCalendarList uses for a new
-      // timeline.
-      this.userCredential = await this.googleCalendarService.GetCredentialsAsync(this.clientId, cancellationToken);
+      // Credentials are requested under newTimelineKey, the same key GetCalendarList uses for a
+      // new timeline.
+      this.userCredential = await this.googleCalendarService.GetCredentialsAsync(this.newTimelineKey, cancellationToken);
       return this.userCredential != null;
     } // AuthorizeGoogleAsync(..)
 
@@ -200,9 +200,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
       // if the editor was open with an already existing Google timeline, we select the timeline's calendars with a checkmark:
       var editedGoogleTimeline = (GoogleCalendarTimeline)this.State.EditedTimeline;
       if (editedGoogleTimeline == null) {
-        this.CalendarList = await this.googleCalendarService.GetCalendarList(this.clientId);
+        this.CalendarList = await this.googleCalendarService.GetCalendarList(this.newTimelineKey);
       } else { 
-        // An existing timeline lists calendars under its own stored key, not this page's clientId.
+        // An existing timeline lists calendars under its own stored key, not newTimelineKey.
         this.CalendarList = await this.googleCalendarService.GetCalendarList(editedGoogleTimeline.TimelineKey);
 
         if (editedGoogleTimeline.CalendarsToShow != null) {
@@ -231,7 +231,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
         if (this.userCredential != null) {
           timeline = (GoogleCalendarTimeline) this.timelineFactory.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, "ManicTime/Generic/Group");
           timeline.SourceTypeName = GoogleCalendarLoaderPlugin.SourceTypeName;
-          timeline.TimelineKey = this.clientId;
+          timeline.TimelineKey = this.newTimelineKey;
           timeline.SourceAddress = "";
         } else {
           return false;
