@@ -42,13 +42,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             calendarEvent.StartTime = googleEvent.Start.DateTime != null ?
                 googleEvent.Start.DateTime.GetValueOrDefault().ToLocalTime() :
-                Convert.ToDateTime(googleEvent.Start.Date, null as System.Globalization.CultureInfo).Date;
+                Convert.ToDateTime(googleEvent.Start.Date).Date;
 
             // For all-day events this is the End.Date value at midnight, so a one-day event spans
             // from one midnight to the next.
             calendarEvent.EndTime = googleEvent.End.DateTime != null ?
                 googleEvent.End.DateTime.GetValueOrDefault().ToLocalTime() :
-                Convert.ToDateTime(googleEvent.End.Date, null as System.Globalization.CultureInfo).Date;
+                Convert.ToDateTime(googleEvent.End.Date).Date;
 
             return calendarEvent;
         }

@@ -60,9 +60,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // Tokens are cached in the file store under timelineKey, so each timeline keeps
                 // its own sign-in, and the browser prompt appears only when no usable token is
                 // stored.
-                UserCredential credential = await GoogleWebAuthorizationBroker.AuthorizeAsync(secrets, scopes, timelineKey, cancellationToken, fileDataStore).ConfigureAwait(false);
-
-                return credential;
+                return await GoogleWebAuthorizationBroker.AuthorizeAsync(secrets, scopes, timelineKey, cancellationToken, fileDataStore).ConfigureAwait(false);
             } catch (ArgumentException ex)
             {
                 // Only ArgumentException is rewrapped into the sign-in message; other failures
@@ -120,9 +118,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // Tell the service to flatten repeating events.
             listRequest.SingleEvents = true;
 
-            var events = await listRequest.ExecuteAsync();
-
-            return events;
+            return await listRequest.ExecuteAsync();
         }
 
         public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)

@@ -134,8 +134,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
 
     public override async void OnViewLoaded(bool isReloaded) {
       base.OnViewLoaded(isReloaded);
-      var editedTimeline = this.State.EditedTimeline;
-      var isEdit = editedTimeline != null;
+      var isEdit = this.State.EditedTimeline != null;
       if (isEdit) {
         this.Title = string.IsNullOrEmpty(this.State.EditedTimeline.DisplayName) ? ClientPluginsResources.Timeline_Google_Calendar : this.State.EditedTimeline.DisplayName;
         try {
@@ -172,8 +171,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard {
       // Runs even after a failed or cancelled sign-in; any exception from listing calendars ends
       // up in Error and is shown through the status area.
       try {
-        var connectionTask = this.TryConnectToGoogleAsync();
-        await connectionTask;
+        await this.TryConnectToGoogleAsync();
       } catch (Exception ex) {
         this.Error = ex;
       }

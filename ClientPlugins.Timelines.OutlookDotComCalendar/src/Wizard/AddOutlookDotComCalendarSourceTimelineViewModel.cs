@@ -169,7 +169,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
                     // Each calendar is named through
                     // OutlookDotComCalendarImporter.GetCalendarName; an exception from it is
                     // stored in Error and the save fails.
-                    var calendars = validatedUrls.Select(url => new { url, name = OutlookDotComCalendarImporter.GetCalendarName(url) }).Select(c => new OutlookDotComCalendar { URL = c.url, Name = c.name, Color = GetGroupColor(c.url) }).ToList();
+                    var calendars = validatedUrls.Select(url => new OutlookDotComCalendar { URL = url, Name = OutlookDotComCalendarImporter.GetCalendarName(url), Color = GetGroupColor(url) }).ToList();
                     timeline.OutlookDotComCalendars = calendars;
                     timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Oblatix.ManicTime.Common.Localization.Translation.Current.GetString("ManicTime.Plugin.OutlookDotComCalendar.Name");
                     // This 1800-second default only applies when the field is empty, which
