@@ -32,7 +32,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
 
                 // Multiple instances are allowed, so a user can add several timelines of this
                 // type.
-                var timelineType = new TimelineType(pluginContext.Spec, "ManicTime/OutlookDotComCalendar", () => _translator.GetString(TranslationKeyOutlookDotComCalendar))
+                var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => _translator.GetString(TranslationKeyOutlookDotComCalendar))
                     .WithAllowMultipleInstances(true)
                     ;
 

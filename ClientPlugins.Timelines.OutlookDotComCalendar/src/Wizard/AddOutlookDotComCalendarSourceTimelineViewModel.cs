@@ -159,8 +159,8 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
                     OutlookDotComCalendarTimeline timeline;
                     if (State.EditedTimeline == null)
                     {
-                        timeline = (OutlookDotComCalendarTimeline)_timelineFactory.CreateTimeline("ManicTime/OutlookDotComCalendar", "ManicTime/Generic/Group");
-                        timeline.SourceTypeName = "ManicTime/OutlookDotComCalendar";
+                        timeline = (OutlookDotComCalendarTimeline)_timelineFactory.CreateTimeline(OutlookDotComCalendarLoaderPlugin.TimelineTypeName, "ManicTime/Generic/Group");
+                        timeline.SourceTypeName = OutlookDotComCalendarLoaderPlugin.SourceTypeName;
                     }
                     else
                     {
